@@ -1,0 +1,12 @@
+namespace Brasazo.Core.Common
+{
+    /// <summary>
+    /// The server's answer: Code 200 on success, Message saying why otherwise, and the Data.
+    /// </summary>
+    public class BaseResponse<T>
+    {
+        public int Code { get; set; }
+        public string Message { get; set; }
+        public T Data { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Brasazo.Core.Entity
+{
+    public class UserInfo
+    {
+        public string UserId { get; set; }
+    }
+}
