@@ -10,16 +10,19 @@ using CefSharp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NLog;
+using Brasazo.Core.Distribute;
 using Brasazo.Core.Entity;
 using Brasazo.Core.Util;
-using Brasazo.Main.Util;
 using System.Text.RegularExpressions;
 using CefSharp.Wpf;
 using Brasazo.Core.Conf;
 using Brasazo.Main.Script;
 using Brasazo.Core.Service;
 using Brasazo.Core.Kafka;
+using Brasazo.Main.Delegate;
 using Brasazo.Main.Handler;
+using Brasazo.Main.Properties;
+using Brasazo.Main.View;
 using System.Collections.Concurrent;
 
 namespace Brasazo.Main
@@ -43,7 +46,7 @@ namespace Brasazo.Main
 
         private void InitializeKafka()
         {
-            string[] servers = new string[] { "203.0.113.10:9092" };
+            string[] servers = new string[] { Settings.Default.KafkaServers };
             string groupId = "group1";
             string topic = $"garmetia.distribute.webaccount.{GlobalConf.accountSetting.UserInfo.UserId}";
 
@@ -84,7 +87,7 @@ namespace Brasazo.Main
                         {
                             state = "91",
                             message = "处理超时"
-                        }));
+                        }), null);
                     }
                     // From here on, offset refers to the current message; ReleaseMutex(offset) in
                     // DistributeJob relies on this.
@@ -233,8 +236,25 @@ namespace Brasazo.Main
             {
                 CamelCaseJavascriptNames = false
             };
-            scriptCallbackManager = new DistributeScriptCallbackManager(webBrowser, ReleaseMutex, jobInfo, GlobalConf.accountSetting);
-            scriptCallbackManager._ShowNotification = _ShowNotification;
+            // The job's own task and browser are captured, so a late report still reaches its job.
+            var jobTask = new DistributeTask() { JobId = jobId, JobInfo = jobInfo, Offset = (long)jobInfo["offset"] };
+            var jobBrowser = (DistributeChromiumWebBrowser)webBrowser;
+            var distributeActions = new DistributeActions()
+            {
+                _SubmitJobTask = (state, message, executeInfo) =>
+                {
+                    var saveResponse = ContentDistributeService.SaveDistributeJob(jobTask.JobId, state, message, executeInfo, GlobalConf.accountSetting.Token);
+                    if (saveResponse.Code != 200)
+                    {
+                        log.Error("更新job状态失败！job={0}, message={1}", jobTask.JobId, saveResponse.Message);
+                    }
+                    ReleaseMutex(jobTask.Offset);
+                },
+                _ActionContinue = () => jobBrowser.ActionContinueEvent?.Set(),
+                _ShowLogMessage = (type, message) => log.Info($"[{type}]{message}"),
+                _ShowNotification = _ShowNotification
+            };
+            scriptCallbackManager = new DistributeScriptCallbackManager(webBrowser, jobTask, distributeActions);
             // Scripts reach the callback manager as "mainFrame"; camel-casing is off, so page
             // scripts use the .NET member names as written.
             webBrowser.JavascriptObjectRepository.Register("mainFrame", scriptCallbackManager, true, bindingOptions);
@@ -490,7 +510,7 @@ namespace Brasazo.Main
 
         private void ButtonShowJobInfo_OnClick(object sender, RoutedEventArgs e)
         {
-            TextTestResult.Text = TextTestResult.Text + "\n" + JsonConvert.SerializeObject(scriptCallbackManager.jobScriptInfo);
+            TextTestResult.Text = TextTestResult.Text + "\n" + JsonConvert.SerializeObject(scriptCallbackManager.JobTask.ExecuteResult);
         }
 
         /// <summary>

@@ -13,7 +13,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using CefSharp.SchemeHandler;
 using Brasazo.Core;
 using System.Windows.Input;
 using System.Windows.Forms;

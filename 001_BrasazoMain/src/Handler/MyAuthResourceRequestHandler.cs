@@ -32,7 +32,7 @@ namespace Brasazo.Main.Handler
             string url = request.Url;
 
             if (sessionSetting != null && !String.IsNullOrEmpty(sessionSetting.Token) 
-                && String.Equals(ShoplizeUtil.getDomain(url), sessionSetting.Domain, StringComparison.OrdinalIgnoreCase))
+                && String.Equals(GarmetiaUtil.getDomain(url), sessionSetting.Domain, StringComparison.OrdinalIgnoreCase))
             {
                 // The Headers collection is read, changed and assigned back, because the change
                 // only reaches the request when the whole collection is set again.

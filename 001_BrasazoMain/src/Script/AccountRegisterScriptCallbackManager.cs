@@ -13,7 +13,6 @@ using NLog;
 using Brasazo.Core.Conf;
 using Brasazo.Core.Distribute;
 using Brasazo.Core.Entity;
-using Brasazo.Core.Script;
 using Brasazo.Core.Service;
 using Brasazo.Core.Util;
 using Brasazo.Main.Delegate;

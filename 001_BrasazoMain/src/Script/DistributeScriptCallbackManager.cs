@@ -15,7 +15,6 @@ using Brasazo.Core.Common;
 using Brasazo.Core.Conf;
 using Brasazo.Core.Distribute;
 using Brasazo.Core.Entity;
-using Brasazo.Core.Script;
 using Brasazo.Core.Util;
 using Brasazo.Main.Delegate;
 using Brasazo.Main.Handler;

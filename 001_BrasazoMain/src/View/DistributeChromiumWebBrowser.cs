@@ -22,13 +22,11 @@ using Newtonsoft.Json.Linq;
 using NLog;
 using Brasazo.Core.Conf;
 using Brasazo.Core.Distribute;
-using Brasazo.Core.Product;
 using Brasazo.Core.Service;
 using Brasazo.Core.Util;
-using Brasazo.Core.Vo;
 using Brasazo.Main.Handler;
 using Brasazo.Main.Script;
-using Brasazo.Main.Tools;
+using Brasazo.Main.Delegate;
 
 namespace Brasazo.Main.View
 {
@@ -110,12 +108,12 @@ namespace Brasazo.Main.View
 
         /// <summary>
         /// Reports the new address with an empty title; the TitleChanged handler fills the title in
-        /// later.
+        /// later. A browser built without actions, as DistributeTaskWindow builds it, reports nothing.
         /// </summary>
         protected override void OnAddressChanged(string oldValue, string newValue)
         {
             base.OnAddressChanged(oldValue, newValue);
-            distributeActions._UpdateTitle("", newValue);
+            distributeActions?._UpdateTitle("", newValue);
         }
 
         /// <summary>
@@ -306,7 +304,7 @@ namespace Brasazo.Main.View
                             throw new Exception(task.Result.Message);
                         }
                         // Adds a log entry for each executed script to the job's result.
-                        this.JobTask.ExecuteResult.Merge(JsonConvert.SerializeObject(new
+                        this.JobTask.ExecuteResult.Merge(JObject.FromObject(new
                         {
                             log = new[]{new
                                 {
@@ -480,6 +478,10 @@ namespace Brasazo.Main.View
         public IDictionary<string, string> JobScript { get; set; }
 
         public bool JobFinished { get; set; }
+        /// <summary>
+        /// The gate of the action that runs now; a page script's continue sets it.
+        /// </summary>
+        public System.Threading.ManualResetEvent ActionContinueEvent { get; set; }
     }
 
 

@@ -2,6 +2,7 @@ using CefSharp;
 using Newtonsoft.Json;
 using Brasazo.Core.Entity;
 using Brasazo.Core.Util;
+using Brasazo.Main.Delegate;
 using Brasazo.Main.Handler;
 using Brasazo.Main.Script;
 using System;
@@ -24,8 +25,8 @@ namespace Brasazo.Main.View
         private string toolboxUrl = GarmetiaUtil.url("/toolbox/index");
         public static bool toolboxState = false;           //工具箱开闭状态
 
-        public MainTabTitleSettingDelegate _MainTabTitleSetting;
-        public MainTabUrlSettingDelegate _MainTabUrlSetting;
+        public MainBrowserTitleChangeDelegate _MainTabTitleSetting;
+        public MainBrowserUrlChangeDelegate _MainTabUrlSetting;
         public NewTabDelegate _NewTab;
         public UpdateLoginUserInfoDelegate _UpdateLoginUserInfo;
         public AddWebAccountHandlerDelegate _AddWebAccountHandler;
@@ -143,12 +144,10 @@ namespace Brasazo.Main.View
             this.toolBrowser.RequestHandler = new MyMainRequestHandler(RequestSessionSetting.GarmetiaUserSetting);
             BindingOptions bindingOptions = new BindingOptions { CamelCaseJavascriptNames = false };
 
-            var toolscript = new ToolboxScriptCallbackManager(this._NewTab, this._UpdateLoginUserInfo);
+            var toolscript = new ToolboxScriptCallbackManager(this.toolBrowser, new ToolboxActions() { _NewTab = this._NewTab,
+                _CloseToolbox = this.CloseToolbox, _GetWebsiteInfo = this.GetWebsiteInfo, _GetMainUrl = this.GetMainUrl });
             toolscript._AddWebAccountHandler = this._AddWebAccountHandler;
             toolscript._StartOpenAccount = this._StartOpenAccount;
-            toolscript._CloseToolbox = this.CloseToolbox;
-            toolscript._GetWebsiteInfo = this.GetWebsiteInfo;
-            toolscript._GetMainUrl = this.GetMainUrl;
             this.toolBrowser.JavascriptObjectRepository.Register("toolbox", toolscript, isAsync: true, bindingOptions);
             this.toolBrowser.FrameLoadStart += delegate (object s, FrameLoadStartEventArgs ex)
             {
