@@ -42,10 +42,10 @@ namespace Brasazo.UpdateAgent
                 UpdateProcessText($"当前客户端版本为<{fileVersion.FileVersion}>");
                 ButtonUpgrade.Visibility = Visibility.Hidden;
 
-                var mySettings = (System.Configuration.ClientSettingsSection)System.Configuration.ConfigurationManager.OpenExeConfiguration(AppName + ".exe").GetSectionGroup("applicationSettings").Sections["Main.Properties.Settings"];
+                var mySettings = (System.Configuration.ClientSettingsSection)System.Configuration.ConfigurationManager.OpenExeConfiguration(AppName + ".exe").GetSectionGroup("applicationSettings").Sections["Brasazo.Main.Properties.Settings"];
                 var devMode= mySettings.Settings.Get("DevMode").Value.ValueXml.InnerText;
-                var ShoplizeServiceUrl = mySettings.Settings.Get("ShoplizeServiceUrl").Value.ValueXml.InnerText;
-                var ShoplizeServiceUrlLocal = mySettings.Settings.Get("ShoplizeServiceUrlLocal").Value.ValueXml.InnerText;
+                var ShoplizeServiceUrl = mySettings.Settings.Get("GarmetiaServiceUrl").Value.ValueXml.InnerText;
+                var ShoplizeServiceUrlLocal = mySettings.Settings.Get("GarmetiaServiceUrlLocal").Value.ValueXml.InnerText;
                 UpdateUrl = $"{(string.Equals("True", devMode) ? ShoplizeServiceUrlLocal : ShoplizeServiceUrl)}/api/upgrade/check";
             }
             catch (Exception exception)
