@@ -195,7 +195,7 @@ namespace Brasazo.UpdateAgent
                         return;
                     }
 
-                    ProgressBarUpdate.Value = (int)downloadedSize / totalSize;
+                    ProgressBarUpdate.Value = downloadedSize * 100 / totalSize;
                 };
 
                 dispatcherTimer.Start();
