@@ -5,6 +5,7 @@ using Brasazo.UpdateAgent.Properties;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -42,7 +43,7 @@ namespace Brasazo.UpdateAgent
                 UpdateProcessText($"当前客户端版本为<{fileVersion.FileVersion}>");
                 ButtonUpgrade.Visibility = Visibility.Hidden;
 
-                var mySettings = (System.Configuration.ClientSettingsSection)System.Configuration.ConfigurationManager.OpenExeConfiguration(AppName + ".exe").GetSectionGroup("applicationSettings").Sections["Brasazo.Main.Properties.Settings"];
+                var mySettings = (System.Configuration.ClientSettingsSection)System.Configuration.ConfigurationManager.OpenExeConfiguration(mainExe).GetSectionGroup("applicationSettings").Sections["Brasazo.Main.Properties.Settings"];
                 var devMode= mySettings.Settings.Get("DevMode").Value.ValueXml.InnerText;
                 var ShoplizeServiceUrl = mySettings.Settings.Get("GarmetiaServiceUrl").Value.ValueXml.InnerText;
                 var ShoplizeServiceUrlLocal = mySettings.Settings.Get("GarmetiaServiceUrlLocal").Value.ValueXml.InnerText;
@@ -99,6 +100,8 @@ namespace Brasazo.UpdateAgent
                 UpdateProcessText("更新任务已取消！");
             });
 
+            // One upgrade at a time: the button comes back once this run has ended.
+            ButtonUpgrade.IsEnabled = false;
             Task.Factory.StartNew(() =>
            {
                if (!Download(updateItems))
@@ -123,7 +126,7 @@ namespace Brasazo.UpdateAgent
                UpdateProcessText("升级完成，启动客户端！");
                StartMain();
                CloseAgent();
-           });
+           }).ContinueWith(t => ButtonUpgrade.IsEnabled = true, TaskScheduler.FromCurrentSynchronizationContext());
 
         }
 
@@ -176,6 +179,12 @@ namespace Brasazo.UpdateAgent
                 dispatcherTimer.Interval = TimeSpan.FromMilliseconds(100);
                 dispatcherTimer.Tick += (x, y) =>
                 {
+                    if (downloadComplete)
+                    {
+                        dispatcherTimer.Stop();
+                        return;
+                    }
+
                     long downloadedSize = 0;
                     var patchFiles = Directory.GetFiles(PatchDir, "patch_*.zip", SearchOption.AllDirectories);
                     if (patchFiles == null || patchFiles.Length == 0)
@@ -189,23 +198,22 @@ namespace Brasazo.UpdateAgent
                         downloadedSize += fileSize;
                     }
 
-                    if (downloadComplete)
-                    {
-                        dispatcherTimer.Stop();
-                        return;
-                    }
-
                     ProgressBarUpdate.Value = downloadedSize * 100 / totalSize;
                 };
 
                 dispatcherTimer.Start();
-                foreach (var patch in UpdateInfo)
+                try
                 {
-                    var filePath = Path.Combine(PatchDir, "patch_" + patch["BuildPart"] + ".zip");
-                    HttpClientUtil.DownloadFileToCache((string)patch["PatchUrl"], filePath, 50000);
+                    foreach (var patch in UpdateInfo)
+                    {
+                        var filePath = Path.Combine(PatchDir, "patch_" + patch["BuildPart"] + ".zip");
+                        HttpClientUtil.DownloadFileToCache((string)patch["PatchUrl"], filePath, 50000);
+                    }
                 }
-
-                downloadComplete = true;
+                finally
+                {
+                    downloadComplete = true;
+                }
                 return true;
             }
             catch (Exception e)
@@ -236,7 +244,9 @@ namespace Brasazo.UpdateAgent
         {
             try
             {
-                string[] patchFileList = Directory.GetFiles(PatchDir, "patch_*.zip", System.IO.SearchOption.AllDirectories);
+                // Oldest build first, by number (patch_9 before patch_10), so newer files overwrite older ones.
+                string[] patchFileList = Directory.GetFiles(PatchDir, "patch_*.zip", System.IO.SearchOption.AllDirectories)
+                    .OrderBy(f => long.Parse(Path.GetFileNameWithoutExtension(f).Substring("patch_".Length))).ToArray();
                 if (patchFileList == null || patchFileList.Length == 0)
                 {
                     return true;
@@ -257,10 +267,12 @@ namespace Brasazo.UpdateAgent
                         }
                     }
 
-                    string[] fileList = Directory.GetFiles(tempDir);
+                    string[] fileList = Directory.GetFiles(tempDir, "*", SearchOption.AllDirectories);
                     foreach (var file in fileList)
                     {
-                        File.Copy(file, Path.Combine(MainDirectory, Path.GetFileName(file)), true);
+                        var target = Path.Combine(MainDirectory, file.Substring(tempDir.Length + 1));
+                        Directory.CreateDirectory(Path.GetDirectoryName(target));
+                        File.Copy(file, target, true);
                     }
                 }
 
@@ -279,6 +291,7 @@ namespace Brasazo.UpdateAgent
             foreach (Process process in Process.GetProcessesByName(AppName))
             {
                 process.Kill();
+                process.WaitForExit();
             }
         }
 
