@@ -83,6 +83,9 @@ namespace Brasazo.Main
                     // before this message takes over.
                     if (jobStatus.ContainsKey(offset) && jobStatus[offset] == false && scriptCallbackManager != null)
                     {
+                        // Finished from now on: its routine loop stops, and its late report no
+                        // longer opens the gate that the next job holds.
+                        jobStatus[offset] = true;
                         scriptCallbackManager.SubmitJobInfo(JsonConvert.SerializeObject(new
                         {
                             state = "91",
@@ -93,6 +96,9 @@ namespace Brasazo.Main
                     // DistributeJob relies on this.
                     offset = result.Offset;
 
+                    // Cleared first, so a message that fails before its job id is read marks no
+                    // earlier job as failed.
+                    jobId = null;
                     var json = JsonConvert.DeserializeObject<JObject>(result.Message);
                     jobId = (string)json["jobId"];
                     //获取job
@@ -160,7 +166,7 @@ namespace Brasazo.Main
                     jobStatus[result.Offset] = true;
                     autoResetEvent.Set();
                     log.Error(ex, "处理kafka message 异常");
-                    _ShowNotification(0, "", "");
+                    _ShowNotification?.Invoke(0, "", "");
                 }
                 log.Debug("commit message, Offset={0}, Key={1}", result.Offset, result.Key);
                 // Commit runs after both a successful hand-off and a caught failure, so a failing
@@ -176,6 +182,12 @@ namespace Brasazo.Main
         public void ReleaseMutex(long offset)
         {
             log.Debug($"处理结束, offset={offset}");
+            // A job already finished (reported as timed out, or submitted before) no longer holds
+            // the gate, so releasing it again would let a later message through early.
+            if (jobStatus.TryGetValue(offset, out bool finished) && finished)
+            {
+                return;
+            }
             jobStatus[offset] = true;
             autoResetEvent.Set();
         }
@@ -204,6 +216,11 @@ namespace Brasazo.Main
                 return;
             }
 
+            // The previous job's browser and its request context are released before the next
+            // job's are built.
+            var previousContext = webBrowser.RequestContext;
+            webBrowser.Dispose();
+            previousContext?.Dispose();
             webBrowser = new DistributeChromiumWebBrowser()
             {
                 JobSetting = JsonConvert.DeserializeObject<JObject>(jobSetting),
@@ -321,11 +338,6 @@ namespace Brasazo.Main
                 int[] maxWaitSecsArray = new int[2];
                 for (int i = 0; i < actions.Count; i++)
                 {
-                    if (jobStatus[offset])
-                    {
-                        log.Debug($"job[{browser.JobId}]已结束，不继续执行后续action！offset={offset}, status={jobStatus[offset]}");
-                        break;
-                    }
                     if (resetEvents[1] != null)
                     {
                         // Example: timeouts of 10 and 30 seconds give a single wait of up to 30
@@ -341,7 +353,14 @@ namespace Brasazo.Main
                         WaitHandle.WaitAll(new ManualResetEvent[] { resetEvents[0] }, maxWaitSecsArray[0] * 1000);
                         log.Debug("wait all end [0]");
                     }
-                    
+                    // Checked after the waits, so a job that ended or timed out meanwhile runs no
+                    // further action.
+                    if (jobStatus[offset])
+                    {
+                        log.Debug($"job[{browser.JobId}]已结束，不继续执行后续action！offset={offset}, status={jobStatus[offset]}");
+                        break;
+                    }
+
                     var action = actions[i];
                     string actionType = (string)action["type"];
                     if (string.IsNullOrEmpty(actionType))
@@ -381,7 +400,7 @@ namespace Brasazo.Main
                         }
                         string executeScript = browser.JobScript[script];
                         log.Debug("执行脚本 [{0}] \n {1}", script, executeScript);
-                        var task = webBrowser.GetBrowser().MainFrame.EvaluateScriptAsync(executeScript);
+                        var task = browser.GetBrowser().MainFrame.EvaluateScriptAsync(executeScript);
                         // Waits for the script result so the tip below reports this action's
                         // outcome and actions stay in order.
                         task.Wait();
@@ -522,9 +541,13 @@ namespace Brasazo.Main
         {
             try
             {
+                // Only a value made wholly of \uXXXX groups is decoded; any other passes through.
+                if (!Regex.IsMatch(srcText, @"^(\\u[0-9a-fA-F]{4})*$"))
+                {
+                    return srcText;
+                }
                 string dst = "";
                 string src = srcText;
-                // Trailing characters that do not fill a group of six are dropped.
                 int len = srcText.Length / 6;
                 for (int i = 0; i <= len - 1; i++)
                 {

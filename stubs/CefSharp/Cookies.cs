@@ -55,7 +55,7 @@ namespace CefSharp
         public string CachePath { get; set; }
     }
 
-    public class RequestContext
+    public class RequestContext : IDisposable
     {
         public RequestContext(RequestContextSettings settings)
         {
@@ -63,5 +63,9 @@ namespace CefSharp
         }
 
         public RequestContextSettings Settings { get; }
+
+        public void Dispose()
+        {
+        }
     }
 }
