@@ -66,8 +66,12 @@ namespace Brasazo.Main.Script
                 // 50 ms "14:03:07.50".
                 string datetime = $"{log_dt.ToLongTimeString()}.{log_dt.Millisecond}";
                 // Entries accumulate in JobLogs and are copied into the result as jobLogs on
-                // submission.
-                JobTask.JobLogs.Add($"{datetime} [{type}]{message}\n");
+                // submission. Calls in quick succession run on several threads, so each add
+                // holds the list.
+                lock (JobTask.JobLogs)
+                {
+                    JobTask.JobLogs.Add($"{datetime} [{type}]{message}\n");
+                }
 
                 accountRegisterActions._ShowLogMessage(type, message);
             });
@@ -79,30 +83,37 @@ namespace Brasazo.Main.Script
             {
                 using (javascriptCallback)
                 {
-                    // The job's setting value must be a JSON object string; it is parsed again on
-                    // every call to read cookieDomain.
-                    JObject jobSetting = JsonConvert.DeserializeObject<JObject>((string)JobTask.JobInfo["setting"]);
-                    JObject jobInfo = JsonConvert.DeserializeObject<JObject>(data);
-                    // Merging before the fixed keys below are written means the page cannot
-                    // override jobLogs, websiteId, websiteName, cookieDomain or cookieData.
-                    JobTask.ExecuteResult.Merge(jobInfo);
+                    try
+                    {
+                        // The job's setting value must be a JSON object string; it is parsed again on
+                        // every call to read cookieDomain.
+                        JObject jobSetting = JsonConvert.DeserializeObject<JObject>((string)JobTask.JobInfo["setting"]);
+                        JObject jobInfo = JsonConvert.DeserializeObject<JObject>(data);
+                        // Merging before the fixed keys below are written means the page cannot
+                        // override jobLogs, websiteId, websiteName, cookieDomain or cookieData.
+                        JobTask.ExecuteResult.Merge(jobInfo);
 
-                    string state = (string)jobInfo["state"];
-                    string message = (string)jobInfo["message"];
+                        string state = (string)jobInfo["state"];
+                        string message = (string)jobInfo["message"];
 
-                    JobTask.ExecuteResult["jobLogs"] = JobTask.JobLogs;
+                        JobTask.ExecuteResult["jobLogs"] = JobTask.JobLogs;
 
-                    string cookieDomain = (string)jobSetting["cookieDomain"];
-                    string cookieData = GetCookieData(webBrowser);
-                    // Interpolation stores the id as a string.
-                    JobTask.ExecuteResult["websiteId"] = $"{webAccountLoginInfo.WebsiteId}";
-                    JobTask.ExecuteResult["websiteName"] = webAccountLoginInfo.WebsiteName;
-                    JobTask.ExecuteResult["cookieDomain"] = cookieDomain;
-                    JobTask.ExecuteResult["cookieData"] = cookieData;
+                        string cookieDomain = (string)jobSetting["cookieDomain"];
+                        string cookieData = GetCookieData(webBrowser);
+                        // Interpolation stores the id as a string.
+                        JobTask.ExecuteResult["websiteId"] = $"{webAccountLoginInfo.WebsiteId}";
+                        JobTask.ExecuteResult["websiteName"] = webAccountLoginInfo.WebsiteName;
+                        JobTask.ExecuteResult["cookieDomain"] = cookieDomain;
+                        JobTask.ExecuteResult["cookieData"] = cookieData;
 
-                    // The page's callback is only disposed, never executed, so the script gets no
-                    // reply from this method.
-                    accountRegisterActions._SubmitJobTask(state, message, JobTask.ExecuteResult);
+                        // The page's callback is only disposed, never executed, so the script gets no
+                        // reply from this method.
+                        accountRegisterActions._SubmitJobTask(state, message, JobTask.ExecuteResult);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex, "提交job信息失败！job={0}", JobTask.JobId);
+                    }
                 }
             });
         }
@@ -111,22 +122,29 @@ namespace Brasazo.Main.Script
         {
             Task.Factory.StartNew(async () =>
             {
-                JObject jobSetting = JsonConvert.DeserializeObject<JObject>((string)JobTask.JobInfo["setting"]);
+                try
+                {
+                    JObject jobSetting = JsonConvert.DeserializeObject<JObject>((string)JobTask.JobInfo["setting"]);
 
-                // The state code is fixed; unlike SubmitJobInfo no page data is merged and no
-                // website id or name is added, while isManual marks the result.
-                string state = "90";
-                string message = "手动添加";
+                    // The state code is fixed; unlike SubmitJobInfo no page data is merged and no
+                    // website id or name is added, while isManual marks the result.
+                    string state = "90";
+                    string message = "手动添加";
 
-                JobTask.ExecuteResult["jobLogs"] = JobTask.JobLogs;
-                JobTask.ExecuteResult["isManual"] = "1";
+                    JobTask.ExecuteResult["jobLogs"] = JobTask.JobLogs;
+                    JobTask.ExecuteResult["isManual"] = "1";
 
-                string cookieDomain = (string)jobSetting["cookieDomain"];
-                string cookieData = GetCookieData(webBrowser);
-                JobTask.ExecuteResult["cookieDomain"] = cookieDomain;
-                JobTask.ExecuteResult["cookieData"] = cookieData;
+                    string cookieDomain = (string)jobSetting["cookieDomain"];
+                    string cookieData = GetCookieData(webBrowser);
+                    JobTask.ExecuteResult["cookieDomain"] = cookieDomain;
+                    JobTask.ExecuteResult["cookieData"] = cookieData;
 
-                accountRegisterActions._SubmitJobTask(state, message, JobTask.ExecuteResult);
+                    accountRegisterActions._SubmitJobTask(state, message, JobTask.ExecuteResult);
+                }
+                catch (Exception ex)
+                {
+                    log.Error(ex, "提交job信息失败！job={0}", JobTask.JobId);
+                }
             });
         }
 

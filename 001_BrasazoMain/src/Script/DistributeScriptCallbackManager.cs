@@ -21,6 +21,8 @@ using Brasazo.Main.Handler;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
@@ -86,18 +88,19 @@ namespace Brasazo.Main.Script
             {
                 string imageUrl = (string)imageObj["url"];
                 string fileName = GetFileName(imageUrl);
-                // The name is the URL's last path segment, so two URLs ending in the same name
-                // share one cache file.
-                string imageCachePath = $"{cachePath}/{fileName}";
+                // The name is the URL's last path segment, kept in a folder of that URL's own, so
+                // two URLs ending in the same name share no cache file.
+                string urlCachePath = UrlCachePath(cachePath, imageUrl);
+                string imageCachePath = $"{urlCachePath}/{fileName}";
 
                 // A name that leaves the cache folder, such as "..\x.jpg", fails the check and is
                 // downloaded instead; the path the download returns is used, not the built one.
-                if(!IsInsideFolder(cachePath, imageCachePath) || !File.Exists(imageCachePath))
+                if(!IsInsideFolder(urlCachePath, imageCachePath) || !File.Exists(imageCachePath))
                 {   //如果本地不存在，那么就重新下载
-                    imageCachePath = HttpClientUtil.DownloadImageToCache(imageUrl, cachePath, 15 * 1000);
+                    imageCachePath = HttpClientUtil.DownloadImageToCache(imageUrl, urlCachePath, 15 * 1000);
                     if (string.IsNullOrEmpty(imageCachePath))
                     {
-                        log.Error("文件下载失败！url={0}, 保存路径={1}, 返回路径={2}", imageUrl, cachePath, imageCachePath);
+                        log.Error("文件下载失败！url={0}, 保存路径={1}, 返回路径={2}", imageUrl, urlCachePath, imageCachePath);
                         // A failed item is only logged and skipped; the method still reports 200
                         // even if no path remains.
                         continue;
@@ -138,14 +141,15 @@ namespace Brasazo.Main.Script
             {
                 string videoUrl = (string)videoObj["url"];
                 string fileName = GetFileName(videoUrl);
-                string videoCachePath = $"{cachePath}/{fileName}";
+                string urlCachePath = UrlCachePath(cachePath, videoUrl);
+                string videoCachePath = $"{urlCachePath}/{fileName}";
 
-                if (!IsInsideFolder(cachePath, videoCachePath) || !File.Exists(videoCachePath))
+                if (!IsInsideFolder(urlCachePath, videoCachePath) || !File.Exists(videoCachePath))
                 {   //如果本地不存在，那么就重新下载
-                    videoCachePath = HttpClientUtil.DownloadFileToCache(videoUrl, cachePath, 30 * 60 * 1000);
+                    videoCachePath = HttpClientUtil.DownloadFileToCache(videoUrl, urlCachePath, 30 * 60 * 1000);
                     if (string.IsNullOrEmpty(videoCachePath))
                     {
-                        log.Error("文件下载失败！url={0}, 保存路径={1}, 返回路径={2}", videoUrl, cachePath, videoCachePath);
+                        log.Error("文件下载失败！url={0}, 保存路径={1}, 返回路径={2}", videoUrl, urlCachePath, videoCachePath);
                         continue;
                     }
                 }
@@ -164,32 +168,46 @@ namespace Brasazo.Main.Script
             {
                 using (javascriptCallback)
                 {
-                    JObject jobInfo = JsonConvert.DeserializeObject<JObject>(jobData);
-                    JobTask.ExecuteResult.Merge(jobInfo);
-
-                    string state = (string)jobInfo["state"];
-                    string message = (string)jobInfo["message"];
-
-                    // Copied after the merge, so scriptId and scriptVersionNum sent by the page
-                    // are overwritten.
-                    string scriptId = (string)JobTask.JobInfo["scriptId"];
-                    string scriptVersionNum = (string)JobTask.JobInfo["scriptVersionNum"];
-                    JobTask.ExecuteResult["scriptId"] = scriptId;
-                    JobTask.ExecuteResult["scriptVersionNum"] = scriptVersionNum;
-
-                    JobTask.ExecuteResult["jobLogs"] = JobTask.JobLogs;
-
-                    // Submission comes before _ActionContinue, and the script gets 200 only after
-                    // both return.
-                    distributeActions._SubmitJobTask(state, message, JobTask.ExecuteResult);
-                    distributeActions._ActionContinue();
-
-                    string resultStr = JsonConvert.SerializeObject(new
+                    string resultStr;
+                    try
                     {
-                        code = 200,
-                        message = "Ok"
-                    });
-                    await javascriptCallback.ExecuteAsync(resultStr);
+                        JObject jobInfo = JsonConvert.DeserializeObject<JObject>(jobData);
+                        JobTask.ExecuteResult.Merge(jobInfo);
+
+                        string state = (string)jobInfo["state"];
+                        string message = (string)jobInfo["message"];
+
+                        // Copied after the merge, so scriptId and scriptVersionNum sent by the page
+                        // are overwritten.
+                        string scriptId = (string)JobTask.JobInfo["scriptId"];
+                        string scriptVersionNum = (string)JobTask.JobInfo["scriptVersionNum"];
+                        JobTask.ExecuteResult["scriptId"] = scriptId;
+                        JobTask.ExecuteResult["scriptVersionNum"] = scriptVersionNum;
+
+                        JobTask.ExecuteResult["jobLogs"] = JobTask.JobLogs;
+
+                        // Submission comes before _ActionContinue, and the script gets 200 only after
+                        // both return.
+                        distributeActions._SubmitJobTask(state, message, JobTask.ExecuteResult);
+                        distributeActions._ActionContinue();
+
+                        resultStr = JsonConvert.SerializeObject(new
+                        {
+                            code = 200,
+                            message = "Ok"
+                        });
+                    }
+                    catch (Exception ex)
+                    {
+                        // The script is told of the failure, so it can report the job again.
+                        log.Error(ex, "提交job信息失败！job={0}", JobTask.JobId);
+                        resultStr = JsonConvert.SerializeObject(new { code = 500, message = ex.Message });
+                    }
+                    // The window's timeout report passes no callback.
+                    if (javascriptCallback != null)
+                    {
+                        await javascriptCallback.ExecuteAsync(resultStr);
+                    }
                 }
             });
         }
@@ -235,6 +253,17 @@ namespace Brasazo.Main.Script
             catch (Exception)
             {
                 return false;
+            }
+        }
+
+        /// <summary>
+        /// The cache folder of one URL, named by the SHA-1 of the whole URL.
+        /// </summary>
+        private static string UrlCachePath(string cachePath, string url)
+        {
+            using (SHA1 sha1 = SHA1.Create())
+            {
+                return Path.Combine(cachePath, BitConverter.ToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(url))).Replace("-", ""));
             }
         }
 
