@@ -235,10 +235,6 @@ namespace Brasazo.Main.View
                     // A missing timeout counts as 1 second, so the next step waits at most 2
                     // seconds for this one.
                     int timeout = action["timeout"] == null ? 1 : (int)action["timeout"];
-                    ActionTimeoutDict[step] = timeout;
-                    // A new unset event per step; ActionContinue later sets the one at
-                    // ActionWaitStep.
-                    ActionResetEventDict[step] = new System.Threading.ManualResetEvent(false);
                     string currentActionId = string.Format("[{0}]{1}/{2}, timeout={3}s", step, type, string.IsNullOrEmpty(scriptId) ? "wait" : scriptId, timeout);
                     // Example: step 1 after a step 0 with timeout 5 blocks for up to (1 + 5) *
                     // 1000 = 6000 ms. It goes on when the event is set or the time runs out,
@@ -250,15 +246,9 @@ namespace Brasazo.Main.View
                         distributeActions._ShowLogMessage("info", logText);
                         System.Threading.WaitHandle.WaitAll(new System.Threading.WaitHandle[] { ActionResetEventDict[ActionWaitStep] }, (1 + ActionTimeoutDict[ActionWaitStep]) * 1000);
                     }
-                    // From here on, ActionContinue releases this step's event.
-                    ActionWaitStep = step;
-                    logText = string.Format("开始执行{0}", currentActionId);
-                    distributeActions._ShowLogMessage("info", logText);
-                    log.Debug(logText);
-                    lastActionId = currentActionId;
-                    step++;
-                    // Checked after the wait, so a submit or new page load during the wait stops
-                    // the loop before the next action runs.
+                    // Checked after the wait and before the shared step state below is written, so
+                    // a submit or new page load during the wait stops the loop before the next
+                    // action runs and leaves the newer run's steps alone.
                     if (cancellationTokenSource.IsCancellationRequested)
                     {
                         logText = string.Format("job[{0}]已结束，不继续执行后续action！offset={1}, status={2}", distributeWebBrowser.JobId, JobTask.Offset, JobTask.Status);
@@ -266,6 +256,17 @@ namespace Brasazo.Main.View
                         log.Debug(logText);
                         break;
                     }
+                    ActionTimeoutDict[step] = timeout;
+                    // A new unset event per step; ActionContinue later sets the one at
+                    // ActionWaitStep.
+                    ActionResetEventDict[step] = new System.Threading.ManualResetEvent(false);
+                    // From here on, ActionContinue releases this step's event.
+                    ActionWaitStep = step;
+                    logText = string.Format("开始执行{0}", currentActionId);
+                    distributeActions._ShowLogMessage("info", logText);
+                    log.Debug(logText);
+                    lastActionId = currentActionId;
+                    step++;
                     if (string.IsNullOrEmpty(type))
                     {
                         log.Error("continue, 执行action, type={0}", type);
@@ -274,9 +275,13 @@ namespace Brasazo.Main.View
                     else if (string.Equals(type, "wait"))
                     {
                         // A wait action sleeps for its timeout and then releases its own gate, so
-                        // the next step starts without delay.
+                        // the next step starts without delay; a run cancelled meanwhile releases
+                        // nothing, as the gate now belongs to a newer run.
                         System.Threading.Thread.Sleep(timeout * 1000);
-                        this.ActionContinue();
+                        if (!cancellationTokenSource.IsCancellationRequested)
+                        {
+                            this.ActionContinue();
+                        }
                     }
                     else if (string.Equals(type, "exec"))
                     {
@@ -386,6 +391,11 @@ namespace Brasazo.Main.View
         {
             try
             {
+                // Only a value made wholly of \uXXXX groups is decoded; any other passes through.
+                if (!System.Text.RegularExpressions.Regex.IsMatch(srcText, @"^(\\u[0-9a-fA-F]{4})*$"))
+                {
+                    return srcText;
+                }
                 string dst = "";
                 string src = srcText;
                 int len = srcText.Length / 6;

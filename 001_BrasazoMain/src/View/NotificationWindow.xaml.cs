@@ -24,6 +24,11 @@ namespace Brasazo.Main.View
         /// wakes while the mouse is over the window returns without closing it.
         /// </summary>
         private bool viewMode;
+        /// <summary>
+        /// Counts the Disappear calls; a wait that wakes after a newer call, or after the close
+        /// button, leaves the window to that one.
+        /// </summary>
+        private int disappearCount;
 
         //初始化
         public NotificationWindow()
@@ -35,6 +40,7 @@ namespace Brasazo.Main.View
         //关闭
         private void ButtonClose_OnClick(object sender, RoutedEventArgs e)
         {
+            disappearCount++;
             //查看模式立即关闭
             if (viewMode)
             {
@@ -103,13 +109,14 @@ namespace Brasazo.Main.View
         //控制消失
         private void Disappear(int seconds, double right)
         {
+            int count = ++disappearCount;
             Task.Factory.StartNew(() =>
                 {
-                    // Each call waits on its own and none is cancelled, so after a hover both the
-                    // first 5-second wait and the 2-second one still run.
+                    // Each call waits on its own; only the latest acts, so after a hover the first
+                    // 5-second wait gives way to the 2-second one.
                     Thread.Sleep(TimeSpan.FromSeconds(seconds));
                     //鼠标进入时，先不自动关闭
-                    if (viewMode)
+                    if (viewMode || count != disappearCount)
                     {
                         return;
                     }

@@ -197,6 +197,7 @@ namespace Brasazo.Main.View
             this.toolboxUrl = url;
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                toolboxState = this.toolColumn.Width.Value > 0;   //以本标签页的工具箱为准
                 var currToolChannel = this.toolboxChannel;       //当前工具频道
                 this.toolboxChannel = channel;
 
@@ -233,6 +234,7 @@ namespace Brasazo.Main.View
         {
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                toolboxState = this.toolColumn.Width.Value > 0;   //以本标签页的工具箱为准
                 if (!toolboxState && !this.toolBrowser.IsBrowserInitialized)
                 {
                     this.toolBrowser.Address = toolboxUrl;
@@ -433,6 +435,11 @@ namespace Brasazo.Main.View
         {
             try
             {
+                // Only a value made wholly of \uXXXX groups is decoded; any other passes through.
+                if (!System.Text.RegularExpressions.Regex.IsMatch(srcText, @"^(\\u[0-9a-fA-F]{4})*$"))
+                {
+                    return srcText;
+                }
                 var dst = "";
                 var src = srcText;
                 var page = src.Length / 6;
