@@ -111,7 +111,7 @@ namespace Brasazo.Main
                         autoResetEvent.Set();
                         return;
                     }
-                    var jobInfo = jobResponse.Data as JObject;
+                    var jobInfo = jobResponse.Data;
                     // The offset travels with the job info so the frame-load handler checks the
                     // status of its own job, not whatever offset the field holds later.
                     jobInfo["offset"] = offset;
@@ -154,8 +154,7 @@ namespace Brasazo.Main
                 {
                     try
                     {
-                        var objWriteBack = new JObject();
-                        ContentDistributeService.SaveDistributeJob(jobId, "91", ex.Message, objWriteBack, GlobalConf.accountSetting.Token);
+                        ContentDistributeService.SaveDistributeJob(jobId, "91", ex.Message, new JObject(), GlobalConf.accountSetting.Token);
                     }
                     catch (Exception e1)
                     {
@@ -447,13 +446,10 @@ namespace Brasazo.Main
                 cookie.Domain = cookieJson["Domain"].ToString();
                 cookie.Path = cookieJson["Path"].ToString();
                 cookie.Name = cookieJson["Name"].ToString();
-                cookie.Value = cookieJson["Value"].ToString();
-                // Values are stored as Unicode escape text; the decoded value replaces the raw one
-                // set just above.
-                string str = UnicodeToString(cookieJson["Value"].ToString());
-                cookie.Value = str;
-                cookie.HttpOnly = cookieJson["HttpOnly"] != null && "true".Equals(cookieJson["HttpOnly"].ToString()) ? true : false;
-                cookie.Secure = cookieJson["Secure"] != null && "true".Equals(cookieJson["Secure"].ToString()) ? true : false;
+                // Values are stored as Unicode escape text and set decoded.
+                cookie.Value = UnicodeToString(cookieJson["Value"].ToString());
+                cookie.HttpOnly = cookieJson["HttpOnly"] != null && "true".Equals(cookieJson["HttpOnly"].ToString());
+                cookie.Secure = cookieJson["Secure"] != null && "true".Equals(cookieJson["Secure"].ToString());
 
                 if (cookieJson["Creation"] != null && !string.IsNullOrWhiteSpace(cookieJson["Creation"].ToString()))
                 {
@@ -551,17 +547,16 @@ namespace Brasazo.Main
                 int len = srcText.Length / 6;
                 for (int i = 0; i <= len - 1; i++)
                 {
-                    string str = "";
-                    str = src.Substring(0, 6).Substring(2);
+                    string str = src.Substring(0, 6).Substring(2);
                     src = src.Substring(6);
                     byte[] bytes = new byte[2];
-                    bytes[1] = byte.Parse(int.Parse(str.Substring(0, 2), System.Globalization.NumberStyles.HexNumber).ToString());
-                    bytes[0] = byte.Parse(int.Parse(str.Substring(2, 2), System.Globalization.NumberStyles.HexNumber).ToString());
+                    bytes[1] = byte.Parse(str.Substring(0, 2), NumberStyles.HexNumber);
+                    bytes[0] = byte.Parse(str.Substring(2, 2), NumberStyles.HexNumber);
                     dst += Encoding.Unicode.GetString(bytes);
                 }
                 return dst;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // On any parse failure the input is returned unchanged, so plain cookie values
                 // pass through.

@@ -37,7 +37,7 @@ namespace Brasazo.UpdateAgent
                 MainDirectory = AppDomain.CurrentDomain.BaseDirectory;
                 PatchDir = Path.Combine(MainDirectory, "patch_temp");
 
-                var mainExe = $"{MainDirectory}\\{AppName}.exe"; ;
+                var mainExe = $"{MainDirectory}\\{AppName}.exe";
                 fileVersion = FileVersionInfo.GetVersionInfo(mainExe);
 
                 UpdateProcessText($"当前客户端版本为<{fileVersion.FileVersion}>");
@@ -160,7 +160,7 @@ namespace Brasazo.UpdateAgent
         {
             try
             {
-                var totalSize = (double) 0.0;
+                var totalSize = 0.0;
                 foreach (var patch in UpdateInfo)
                 {
                     totalSize += (double) patch["Size"];
@@ -194,8 +194,7 @@ namespace Brasazo.UpdateAgent
 
                     foreach (var f in patchFiles)
                     {
-                        var fileSize = new FileInfo(f).Length;
-                        downloadedSize += fileSize;
+                        downloadedSize += new FileInfo(f).Length;
                     }
 
                     ProgressBarUpdate.Value = downloadedSize * 100 / totalSize;

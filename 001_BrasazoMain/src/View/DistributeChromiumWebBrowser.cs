@@ -91,9 +91,7 @@ namespace Brasazo.Main.View
                 string title = args.NewValue.ToString();
                 distributeActions._UpdateTitle(title, WebBrowser.Address);
             };
-            IDictionary<string, string> scriptDict = parseScript(jobScriptText);
-
-            JobScript = scriptDict;
+            JobScript = parseScript(jobScriptText);
             // Cookies can only be set once the browser exists, so restoring waits for
             // initialization and is skipped when no stoken was saved.
             this.IsBrowserInitializedChanged += (object sender, DependencyPropertyChangedEventArgs args) =>
@@ -337,8 +335,7 @@ namespace Brasazo.Main.View
                 cancellationTokenSource.Cancel();
                 try
                 {
-                    var executeResult = new JObject();
-                    ContentDistributeService.SaveDistributeJob(JobTask.JobId, "91", ex.Message, executeResult, GlobalConf.accountSetting.Token);
+                    ContentDistributeService.SaveDistributeJob(JobTask.JobId, "91", ex.Message, new JObject(), GlobalConf.accountSetting.Token);
                     distributeActions._ShowNotification(2, "错误！", ex.Message);
                 }
                 catch (Exception e2)
@@ -365,8 +362,8 @@ namespace Brasazo.Main.View
                     Path = item["Path"].ToString(),
                     Name = item["Name"].ToString(),
                     Value = UnicodeToString(item["Value"].ToString()),
-                    HttpOnly = (item["HttpOnly"] != null && "true".Equals(item["HttpOnly"].ToString())) ? true : false,
-                    Secure = (item["Secure"] != null && "true".Equals(item["Secure"].ToString())) ? true : false
+                    HttpOnly = item["HttpOnly"] != null && "true".Equals(item["HttpOnly"].ToString()),
+                    Secure = item["Secure"] != null && "true".Equals(item["Secure"].ToString())
                 };
                 // The time fields are parsed with DateTime.Parse in the current culture, and empty
                 // values are skipped.
@@ -401,14 +398,13 @@ namespace Brasazo.Main.View
                 int len = srcText.Length / 6;
                 for (int i = 0; i <= len - 1; i++)
                 {
-                    string str = "";
-                    str = src.Substring(0, 6).Substring(2);
+                    string str = src.Substring(0, 6).Substring(2);
                     src = src.Substring(6);
                     byte[] bytes = new byte[2];
                     // Example "0041": bytes[1] = 0x00 and bytes[0] = 0x41, the little-endian order
                     // Encoding.Unicode expects, so the result is "A".
-                    bytes[1] = byte.Parse(int.Parse(str.Substring(0, 2), System.Globalization.NumberStyles.HexNumber).ToString());
-                    bytes[0] = byte.Parse(int.Parse(str.Substring(2, 2), System.Globalization.NumberStyles.HexNumber).ToString());
+                    bytes[1] = byte.Parse(str.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    bytes[0] = byte.Parse(str.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
                     dst += Encoding.Unicode.GetString(bytes);
                 }
                 return dst;

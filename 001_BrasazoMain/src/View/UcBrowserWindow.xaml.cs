@@ -391,8 +391,8 @@ namespace Brasazo.Main.View
                     Path = item["Path"].ToString(),
                     Name = item["Name"].ToString(),
                     Value = UnicodeToString(item["Value"].ToString()),
-                    HttpOnly = (item["HttpOnly"] != null && "true".Equals(item["HttpOnly"].ToString())) ? true : false,
-                    Secure = (item["Secure"] != null && "true".Equals(item["Secure"].ToString())) ? true : false,
+                    HttpOnly = item["HttpOnly"] != null && "true".Equals(item["HttpOnly"].ToString()),
+                    Secure = item["Secure"] != null && "true".Equals(item["Secure"].ToString()),
 
                 };
                 if (item["Creation"] != null && !string.IsNullOrWhiteSpace(item["Creation"].ToString()))
@@ -445,12 +445,11 @@ namespace Brasazo.Main.View
                 var page = src.Length / 6;
                 for (var i = 0; i <= page - 1; i++)
                 {
-                    var chr = "";
-                    chr = src.Substring(0, 6).Substring(2);
+                    var chr = src.Substring(0, 6).Substring(2);
                     src = src.Substring(6);
                     var bytes = new byte[2];
-                    bytes[1] = byte.Parse(int.Parse(chr.Substring(0, 2), System.Globalization.NumberStyles.HexNumber).ToString());
-                    bytes[0] = byte.Parse(int.Parse(chr.Substring(2, 2), System.Globalization.NumberStyles.HexNumber).ToString());
+                    bytes[1] = byte.Parse(chr.Substring(0, 2), System.Globalization.NumberStyles.HexNumber);
+                    bytes[0] = byte.Parse(chr.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
                     dst += System.Text.Encoding.Unicode.GetString(bytes);
                 }
                 return dst;
