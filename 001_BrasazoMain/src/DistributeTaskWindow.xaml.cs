@@ -116,12 +116,12 @@ namespace Brasazo.Main
                     // status of its own job, not whatever offset the field holds later.
                     jobInfo["offset"] = offset;
                     int jobState = (int)jobInfo["state"];
-                    int jobIsCancle = (int)jobInfo["isCancel"];
+                    int jobIsCancel = (int)jobInfo["isCancel"];
                     // States 90 and 91 or a cancel flag of 1 mean there is nothing to run, so the
                     // message is committed and the gate reopened without loading a page.
-                    if (jobState == 90 || jobState == 91 || jobIsCancle == 1)
+                    if (jobState == 90 || jobState == 91 || jobIsCancel == 1)
                     {
-                        log.Info($"job已处理或已取消，忽略处理，Offset={result.Offset}, jobId={jobId}, state={jobState}, isCancel={jobIsCancle}");
+                        log.Info($"job已处理或已取消，忽略处理，Offset={result.Offset}, jobId={jobId}, state={jobState}, isCancel={jobIsCancel}");
                         result.Commit();
                         jobStatus[result.Offset] = true;
                         autoResetEvent.Set();

@@ -55,14 +55,14 @@ namespace Brasazo.Main.View
             this.distributeActions = distributeActions;
 
             string jobSetting = (string)JobTask.JobInfo["setting"];
-            string routine = (string)JobTask.JobInfo["routines"];
+            string jobRoutines = (string)JobTask.JobInfo["routines"];
             string jobScriptText = (string)JobTask.JobInfo["script"];
             string cookieData = (string)JobTask.JobInfo["stoken"];
 
             // The setting is parsed here only to read initUrl, the URL the restored cookies are
             // set against.
-            JObject jobInfoObject = JsonConvert.DeserializeObject<JObject>(jobSetting);
-            String url = (String)jobInfoObject["initUrl"];
+            JObject jsonSetting = JsonConvert.DeserializeObject<JObject>(jobSetting);
+            String url = (String)jsonSetting["initUrl"];
 
 
             // Session cookies and preferences are not persisted, and each browser gets a fresh
@@ -81,7 +81,7 @@ namespace Brasazo.Main.View
             this.FrameLoadStart += WebBrowser_FrameLoadStart;
             this.FrameLoadEnd += WebBrowser_FrameLoadEnd;
             JobSetting = JsonConvert.DeserializeObject<JObject>(jobSetting);
-            JobRoutines = JsonConvert.DeserializeObject<JArray>(routine);
+            JobRoutines = JsonConvert.DeserializeObject<JArray>(jobRoutines);
             JobId = JobTask.JobId;
             JobInfo = JobTask.JobInfo;
             // Forwards each page title change with the current address so the tab header can

@@ -385,7 +385,7 @@ namespace Brasazo.Main.View
             var array = JsonConvert.DeserializeObject<JArray>(cookieData);
             foreach (var item in array)
             {
-                var _cookie = new Cookie()
+                var cookie = new Cookie()
                 {
                     Domain = item["Domain"].ToString(),
                     Path = item["Path"].ToString(),
@@ -397,17 +397,17 @@ namespace Brasazo.Main.View
                 };
                 if (item["Creation"] != null && !string.IsNullOrWhiteSpace(item["Creation"].ToString()))
                 {
-                    _cookie.Creation = DateTime.Parse(item["Creation"].ToString());
+                    cookie.Creation = DateTime.Parse(item["Creation"].ToString());
                 }
                 if (item["LastAccess"] != null && !string.IsNullOrWhiteSpace(item["LastAccess"].ToString()))
                 {
-                    _cookie.LastAccess = DateTime.Parse(item["LastAccess"].ToString());
+                    cookie.LastAccess = DateTime.Parse(item["LastAccess"].ToString());
                 }
                 if (item["Expires"] != null && !string.IsNullOrWhiteSpace(item["Expires"].ToString()))
                 {
-                    _cookie.Expires = DateTime.Parse(item["Expires"].ToString());
+                    cookie.Expires = DateTime.Parse(item["Expires"].ToString());
                 }
-                cookieManager.SetCookieAsync(url, _cookie).Wait();
+                cookieManager.SetCookieAsync(url, cookie).Wait();
 
             }
 
@@ -442,8 +442,8 @@ namespace Brasazo.Main.View
                 }
                 var dst = "";
                 var src = srcText;
-                var page = src.Length / 6;
-                for (var i = 0; i <= page - 1; i++)
+                var len = src.Length / 6;
+                for (var i = 0; i <= len - 1; i++)
                 {
                     var chr = src.Substring(0, 6).Substring(2);
                     src = src.Substring(6);

@@ -28,7 +28,7 @@ namespace Brasazo.Main.View
             // the cast yields null and the default style is used.
             this.Style = Application.Current.Resources["TabItemStyle"] as Style;
 
-            ctih = createCloseableTabItem();
+            ctih = createCloseableTabItemHeader();
 
             ctih.Title = title;
             this.Header = ctih;
@@ -45,7 +45,7 @@ namespace Brasazo.Main.View
             }));
         }
 
-        private CloseableTabItemHeader createCloseableTabItem()
+        private CloseableTabItemHeader createCloseableTabItemHeader()
         {
             CloseableTabItemHeader ctih = new CloseableTabItemHeader();
             ctih.btnClose.Click += new RoutedEventHandler(btnClose_Click);
